@@ -135,16 +135,16 @@ namespace KNmIsarlBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] objectTM;
-            if (!(Data is DBNull))
-                objectTM = (object[])Data;
-            else
-            {
-                objectTM = new object[1];
-                objectTM[0] = "";
-            }
+            object[] objectTM = null;
             try
             {
+                if (!(Data is DBNull))
+                    objectTM = (object[])Data;
+                else
+                {
+                    objectTM = new object[1];
+                    objectTM[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, objectTM);
             }
             catch (FaultException ex)
