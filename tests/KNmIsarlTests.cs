@@ -189,10 +189,10 @@ public class KNmIsarlTests : IClassFixture<StandInServer>
     }
 
     [Fact]
-    public void EjecutarSQL_GivesRowsOrTheDatabasesMessage()
+    public void EjecutarSQL_GivesTheDatabasesMessageForBadSql()
     {
+        // Its rows are read through Rows() in the other tests.
         KNmIsarl client = LoggedIn();
-        Assert.Equal(new object[] { new object[] { 3L } }, Rows(client, "SELECT ? + ?", 1, 2));
         object rows;
         string error;
         Assert.Equal(1, client.EjecutarSQL(new object[] { "SELEC 1" }, out rows, out error));
