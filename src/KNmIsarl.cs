@@ -589,7 +589,9 @@ namespace KNmIsarlBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // Aborts the channel it replaces, which may be broken, so that its session is released.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             this.com = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -214,10 +215,14 @@ public class KNmIsarlTests : IClassFixture<StandInServer>
     public void AfterARestart_CallsThatRetryLogInAgain()
     {
         KNmIsarl client = LoggedIn();
+        FieldInfo channel = typeof(KNmIsarl).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+        IClientChannel replaced = (IClientChannel)channel.GetValue(client);
         server.Restart();
         int count;
         object parameters = DBNull.Value;
         Assert.Equal(2, ((object[])client.AS_GetRecords("employees", -1, out count, 0, "", ref parameters, ref ownerData)).Length);
+        // The reconnect releases the channel that it replaces.
+        Assert.Equal(CommunicationState.Closed, replaced.State);
 
         server.Restart();
         Assert.Equal(new object[] { new object[] { 1L } }, Rows(client, "SELECT 1"));
