@@ -40,8 +40,8 @@ namespace KNmIsarlBD
         /// Endpoint arguments saved by Set_Appserver so a reconnect can rebuild the channel without
         /// the caller.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         /// <summary>
         /// Returns DBNull.Value instead of null, so the COM caller always gets a variant it can
         /// test.
@@ -576,7 +576,7 @@ namespace KNmIsarlBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A result of 1 is treated as a failed re-login and raised with the server's error
             // text. The reconnect-and-retry callers then surface that COMException instead of
             // retrying.
@@ -587,8 +587,8 @@ namespace KNmIsarlBD
         }
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // Aborts the channel it replaces, which may be broken, so that its session is released.
             if (com != null)
                 ((IClientChannel)com).Abort();

@@ -9,16 +9,15 @@ using KactusDiscovery.Discovery;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the session-bound channel to the application server at net.tcp://{valueA}:{valueB}/,
-    /// where valueA is the server's host and valueB its TCP port.
+    /// Opens the session-bound channel to the application server at net.tcp://{host}:{port}/.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
