@@ -397,12 +397,10 @@ namespace KNmIsarlBD
         /// </summary>
         public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
         {
-            object[] pArrProgramaTM;
             object[] pDataOUTTM;
             try
             {
-                pArrProgramaTM = (object[])pArrPrograma;
-                 com.BuscarPathProgramaArreglo(pArrProgramaTM, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTM);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTM);
                 pDataOUT = pDataOUTTM;
             }
             catch (FaultException ex)
@@ -424,13 +422,9 @@ namespace KNmIsarlBD
         }
         public int GenerarRMT(object pDataIN)
         {
-            object[] pArrProgramaTM;
-            int result;
             try
             {
-                pArrProgramaTM = (object[])pDataIN;
-                result=com.GenerarRMT(pArrProgramaTM);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -451,11 +445,9 @@ namespace KNmIsarlBD
         }
         public void AsignaEmpresa(object pDataIN)
         {
-            object[] pArrProgramaTM;
             try
             {
-                pArrProgramaTM = (object[])pDataIN;
-                com.AsignaEmpresa(pArrProgramaTM);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -519,10 +511,9 @@ namespace KNmIsarlBD
         {
             try
             {
-                object[] pDataInMT = (object[])pDataIn;
-                object[] pDataOutMT;
-                int result = com.procesar(pDataInMT, out pDataOutMT, out pStError);
-                pDataOut = pDataOutMT;
+                object[] pDataOutTM;
+                int result = com.procesar((object[])pDataIn, out pDataOutTM, out pStError);
+                pDataOut = pDataOutTM;
                 return result;
             }
             catch (FaultException ex)
@@ -546,10 +537,9 @@ namespace KNmIsarlBD
         {
             try
             {
-                object[] pDataInMT = (object[])pDataIn;
-                object[] pDataOutMT;
-                int result = com.progreso(pDataInMT, out pDataOutMT, out pStError);
-                pDataOut = pDataOutMT;
+                object[] pDataOutTM;
+                int result = com.progreso((object[])pDataIn, out pDataOutTM, out pStError);
+                pDataOut = pDataOutTM;
                 return result;
             }
             catch (FaultException ex)
@@ -612,7 +602,7 @@ namespace KNmIsarlBD
                 }
                 else
                 {
-                    ((ICommunicationObject)(IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
